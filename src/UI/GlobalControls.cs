@@ -1,0 +1,50 @@
+using System;
+using System.Windows.Forms;
+
+namespace DRADEREX.Model3500.UI
+{
+	/// <summary>
+	/// Create defaults for the global controls as well as some member variables.
+	/// </summary>
+	public partial class GlobalControls : UserControl
+	{
+		protected Program _program;
+
+
+		#region IGlobalControls
+
+		public virtual Program Program
+		{
+			get
+			{
+				return _program;
+			}
+
+			set
+			{
+				if ((object) value != (object) _program)
+				{
+					// Return off the event monitor we've set up;
+					if (_program != null)
+						_program.DataChanged -= new EventHandler(program_DataChanged);
+					// Switch the program.
+					_program = value;
+					// Set up interest in the new program.
+					if (_program != null)
+						_program.DataChanged += new EventHandler(program_DataChanged);
+
+					RefreshControls();
+				}
+			}
+
+		}
+
+		#endregion
+
+
+		protected virtual void program_DataChanged(object sender, EventArgs e)
+		{
+			RefreshControls();
+		}
+	}
+}

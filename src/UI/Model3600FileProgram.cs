@@ -1,0 +1,29 @@
+using System;
+
+namespace DRADEREX.Model3500.UI
+{
+	public class Model3600FileProgram : Model3600Program
+	{
+		public override bool IsActiveProgram { get { return false; } }
+		public override bool IsFlashProgram { get { return false; } }
+        public override string Name { get { return ((Model3600FileInstrument)Instrument)._core.ProgramString(); } }
+
+		public Model3600FileProgram(Model3600FileInstrument instr)
+			: base(-1, instr) {}
+
+        public override void EnsureData()
+        {
+            if (null == _data) {
+                _data = new byte[_dataLength];
+                _originalData = new byte[_dataLength];
+                for (int i = 0; i < _data.Length; i++)
+                    _data[i] = 0x00;
+                _data[33] = 0x01;
+                Array.Copy(_data, 0, _originalData, 0, _data.Length);
+            }
+        }
+		public override void Save() {
+			((Model3600FileInstrument)Instrument).Save(); }
+		public override string ToString() { return Name; }
+	}
+}
