@@ -1,4 +1,5 @@
 using System;
+using DRADEREX.Model3500.UI;
 
 namespace DRADEREX.Model3500
 {

@@ -8,6 +8,8 @@ namespace DRADEREX.Model3500
     {
         #region Constants
 
+        public const byte P5Protocol = 5;
+
         public const byte Verbs_ReadInstrumentName = 166;
         public const byte Verbs_ReadHardwareConfig = 170;
         public const byte Verbs_ReadActiveControlSet = 176;
@@ -313,6 +315,8 @@ namespace DRADEREX.Model3500
 
     public class P6Instrument : P5Instrument
     {
+        public const byte P6Protocol = 6;
+
         public override byte Protocol
         {
             get

@@ -4,6 +4,8 @@ namespace DRADEREX.Model3500
 {
     public class P7Instrument : Model3600HardwareInstrument
     {
+        public const byte P7Protocol = 7;
+
         #region Protocol-Level Methods
 
         public static byte[] HW_LoadFlashProgram(uint handle, int slot, string errMsg)

@@ -46,6 +46,53 @@ namespace DRADEREX.Model3500 {
 			ThrowOnError(status);
 		}
 
+		public unsafe uint GetDeviceCount() {
+			uint count = 0;
+			uint status = DRADEREX_GetDeviceCount(&count);
+			ThrowOnError(status);
+			return count;
+		}
+
+		public unsafe uint ListInstrumentDescriptions(out uint[] handles,out byte[] protocol,out string[] sn,out string[] desc) {
+			uint max = GetDeviceCount();
+			uint count = 0;
+			uint[] h = new uint[max];
+			byte[] p = new byte[max];
+			byte[] buf = new byte[max * 64];
+			uint status;
+			fixed(uint* pHandle = h) {
+				fixed(byte* pProtocol = p,pBuf = buf) {
+					status = DRADEREX_GetDeviceDescriptions2(max,&count,pHandle,pProtocol,pBuf);
+				}
+			}
+			ThrowOnError(status);
+
+			handles = new uint[count];
+			protocol = new byte[count];
+			sn = new string[count];
+			desc = new string[count];
+			for(int i=0;i<count;i++) {
+				handles[i] = h[i];
+				protocol[i] = p[i];
+				sn[i] = ParseString(buf,i * 64,16);
+				desc[i] = ParseString(buf,i * 64 + 16,48);
+			}
+			return count;
+		}
+
+		public unsafe byte[] SendMessage(uint handle,byte verb,byte[] data,string desc) {
+			uint length = 0;
+			uint status = DRADEREX_GetResponseLength2(handle,verb,&length);
+			ThrowOnError(status,desc);
+
+			byte[] response = new byte[length];
+			fixed(byte* inData = data,outBuf = response) {
+				status = DRADEREX_SendMessage(handle,verb,inData,outBuf);
+			}
+			ThrowOnError(status,desc);
+			return response;
+		}
+
 		public void ClearBuffers(uint handle,string desc) {
 			uint status = DRADEREX_ClearBuffers(handle);
 			ThrowOnError(status,desc);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using DRADEREX.Model3500.UI;
 
 namespace DRADEREX.Model3500
 {

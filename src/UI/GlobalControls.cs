@@ -39,8 +39,20 @@ namespace DRADEREX.Model3500.UI
 
 		}
 
+		public virtual InstrumentType InstrumentType
+		{
+			get
+			{
+				return InstrumentType.Unknown;
+			}
+		}
+
 		#endregion
 
+
+		protected virtual void RefreshControls()
+		{
+		}
 
 		protected virtual void program_DataChanged(object sender, EventArgs e)
 		{
