@@ -158,7 +158,7 @@ namespace DRADEREX.Model3500.UI
 
 			PrepareToCloseProgram(program, allowCancel, out cancel);
 			if (!allowCancel || !cancel) {
-				App.Files.Remove(SelectedFile);
+				App.Files.Remove(program.Instrument as IFile);
 				if (closingSelected) SelectInstrument(null, false);
 			}
 
