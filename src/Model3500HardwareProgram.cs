@@ -62,6 +62,7 @@ namespace DRADEREX.Model3500
                 byte[] buf = ExportData();
                 Instrument.WriteFlashProgram(StorageSlot, buf, Name);
                 IsDirty = false;
+                _originalData = buf;
             }
         }
 
