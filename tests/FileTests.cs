@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
+using System.Xml;
 using DRADEREX.Model3500;
 using DRADEREX.Model3500.UI;
 using Xunit;
@@ -79,6 +80,26 @@ namespace DRADEREX.Model3500.Tests
 			program.ReferenceChannel = 16;
 			program.IsStim1 = false;
 			AssertSaveAsThenOpenGivesTheSameProgram(program);
+		}
+
+		[Fact]
+		public void SaveAsOfAnInstrumentProgramMakesAFile()
+		{
+			Instrument b = Rig.Find(Rig.Model3600Serial);
+			presenter.SelectInstrument(b, true);
+			presenter.SelectProgram(b.Programs[5], true);
+			b.Programs[5].EnsureData(); // as the window does when it shows the program
+			bool cancel;
+			dp.Filename = path;
+			presenter.SaveFile(true, true, out cancel);
+
+			IFile file = presenter.SelectedFile;
+			Assert.Equal(path, file.Filename);
+			Assert.Same(file, App.Files[0]);
+			Assert.Equal(b.Programs[5].ExportData(), file.Program.ExportData());
+			XmlDocument doc = new XmlDocument();
+			doc.Load(path);
+			Assert.Equal("Model3600", doc.DocumentElement.GetAttribute("instrument"));
 		}
 
 		[Fact]

@@ -649,6 +649,10 @@ namespace DRADEREX.Model3500.UI
             {
                 presenter.OpenFile();
             }
+            catch (Exception ex)
+            {
+                this.ShowError("The file could not be opened.", ex);
+            }
             finally
             {
                 if (this.Cursor != oldCursor)
