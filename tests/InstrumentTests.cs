@@ -61,9 +61,11 @@ namespace DRADEREX.Model3500.Tests
 		[Fact]
 		public void UnsavedEditOfASavedProgramIsSavedByYesRevertedByNoAndKeptByCancel()
 		{
-			presenter = Rig.Select(Rig.Model3600Serial, 2, dp);
-			Instrument b = presenter.SelectedInstrument;
-			Program program = presenter.SelectedProgram;
+			presenter = new MainFormPresenter(dp, null);
+			Instrument b = Rig.Find(Rig.Model3600Serial);
+			presenter.SelectInstrument(b, true);
+			Program program = b.Programs[2];
+			presenter.SelectProgram(program, true);
 			int gain = program.Gain[0];
 			program.Gain[0] = (gain + 1) % 11;
 			Assert.Equal("Setup 2 (Saved Program #2) *", program.ToString());

@@ -68,16 +68,6 @@ namespace DRADEREX.Model3500.Tests
 			return null;
 		}
 
-		/// <summary>A presenter that has taken control of the instrument and selected one of its programs.</summary>
-		public static MainFormPresenter Select(string serial, int slot, TestDialogProvider dp)
-		{
-			MainFormPresenter presenter = new MainFormPresenter(dp, null);
-			Instrument instr = Find(serial);
-			presenter.SelectInstrument(instr, true);
-			presenter.SelectProgram(instr.Programs[slot], true);
-			return presenter;
-		}
-
 		public static void CloseFiles()
 		{
 			ArrayList files = new ArrayList();
