@@ -32,9 +32,9 @@ namespace DRADEREX.Model3500.Tests
 		}
 
 		[Fact]
-		public void StartShowsTheMainWindowAfterTheSplashAndExitClosesIt()
+		public void StartShowsTheMainWindowAfterTheSplashAndExitEndsTheProgram()
 		{
-			new DRADEREX.Model3500.UI.AppContext();
+			DRADEREX.Model3500.UI.AppContext context = new DRADEREX.Model3500.UI.AppContext();
 			MainForm main = null;
 			foreach (Form f in Application.OpenForms)
 			{
@@ -44,7 +44,16 @@ namespace DRADEREX.Model3500.Tests
 			Assert.True(main.Visible);
 			Rig.Get<Timer>(main, "timer").Enabled = false;
 
-			Rig.Click(main, "Menu_File_Exit_Click");
+			// File > Exit clicked while the program runs; the guard ends a run that goes on.
+			main.BeginInvoke(new MethodInvoker(delegate { Rig.Click(main, "Menu_File_Exit_Click"); }));
+			bool ended = true;
+			Timer guard = new Timer();
+			guard.Interval = 5000;
+			guard.Tick += delegate { ended = false; context.ExitThread(); };
+			guard.Start();
+			Application.Run(context);
+			guard.Dispose();
+			Assert.True(ended);
 			Assert.True(main.IsDisposed);
 		}
 

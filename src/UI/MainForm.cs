@@ -704,7 +704,8 @@ namespace DRADEREX.Model3500.UI
             }
             finally
             {
-                if (this.Cursor != oldCursor)
+                // Once closed, pumping messages here would take the quit message posted on close.
+                if (!this.IsDisposed && this.Cursor != oldCursor)
                 {
                     this.Cursor = oldCursor;
                     Application.DoEvents();
