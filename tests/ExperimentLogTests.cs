@@ -16,6 +16,8 @@ namespace DRADEREX.Model3500.Tests
 		{
 			log.Start(ts);
 			log.LogMessage(ts, "electrode in");
+			// As the main window logs an error it shows: no exception.
+			log.LogError(ts, "no device", null);
 			log.Pause(ts);
 			log.LogMessage(ts, "while paused");
 			log.Resume(ts);
@@ -31,7 +33,7 @@ namespace DRADEREX.Model3500.Tests
 
 			string text = Encoding.UTF8.GetString(stream.ToArray());
 			int at = 0;
-			foreach (string msg in new string[] { "Logging started.", "electrode in", "Logging paused.", "Logging resumed.", "Logging stopped." })
+			foreach (string msg in new string[] { "Logging started.", "electrode in", "ERROR: no device", "Logging paused.", "Logging resumed.", "Logging stopped." })
 			{
 				at = text.IndexOf("[2026-12-18T09:30:00] " + msg, at);
 				Assert.True(at >= 0, msg);
@@ -54,9 +56,9 @@ namespace DRADEREX.Model3500.Tests
 				doc.LoadXml(rootNode ? xml : "<fragment>" + xml + "</fragment>");
 				Assert.Equal(rootNode ? "ExperimentLog" : "fragment", doc.DocumentElement.Name);
 				XmlNodeList messages = doc.DocumentElement.SelectNodes("entry/message");
-				Assert.Equal(new string[] { "Logging started.", "electrode in", "Logging paused.", "Logging resumed.", "Logging stopped." },
-					new string[] { messages[0].InnerText, messages[1].InnerText, messages[2].InnerText, messages[3].InnerText, messages[4].InnerText });
-				Assert.Equal(5, messages.Count);
+				Assert.Equal(new string[] { "Logging started.", "electrode in", "no device", "Logging paused.", "Logging resumed.", "Logging stopped." },
+					new string[] { messages[0].InnerText, messages[1].InnerText, messages[2].InnerText, messages[3].InnerText, messages[4].InnerText, messages[5].InnerText });
+				Assert.Equal(6, messages.Count);
 			}
 			finally
 			{

@@ -165,8 +165,10 @@ namespace DRADEREX.Model3500.UI {
 
             _xtw.WriteElementString("timestamp", ts.ToShortDateString() + "T" + ts.ToLongTimeString());
             _xtw.WriteElementString("message", msg);
-            _xtw.WriteElementString("error", ex.Message);
-            _xtw.WriteElementString("stacktrace", ex.StackTrace);
+            if (ex != null) {
+                _xtw.WriteElementString("error", ex.Message);
+                _xtw.WriteElementString("stacktrace", ex.StackTrace);
+            }
 
             _xtw.WriteEndElement();
 
