@@ -99,6 +99,22 @@ namespace DRADEREX.Model3500.Tests
 		}
 
 		[Fact]
+		public void SwitchingProgramsLeavesTheSelectedChannelsAsTheyAre()
+		{
+			Program program = SelectRunningProgram(Rig.Model3500Serial);
+			ComboBox highPass = Rig.Get<ComboBox>(channels[2], "highPass");
+			int fifth = program.HighPass[4];
+			highPass.SelectedIndex = (fifth + 1) % highPass.Items.Count;
+			Rig.Click(channels[2], "label1_Click");
+			Rig.Click(channels[4], "label1_Click");
+
+			presenter.SelectProgram(program.Instrument.Programs[1], true);
+			presenter.SelectProgram(program, true);
+			Assert.Equal(fifth, program.HighPass[4]);
+			Assert.Equal((fifth + 1) % highPass.Items.Count, program.HighPass[2]);
+		}
+
+		[Fact]
 		public void GlobalSettingsAreEditedInTheModelPanel()
 		{
 			Rig.Click(form, "Menu_File_New_Model3500_Click");

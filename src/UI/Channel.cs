@@ -426,7 +426,8 @@ namespace DRADEREX.Model3500.UI
 
 		private void SetInt32Field (Program.Int32Field f, int val)
 		{
-			if (null != _program)
+			// A row shown anew already holds the value; only a user's change reaches the selected rows.
+			if (null != _program && f [chNum] != val)
 			{
 				_program.BeginBatchUpdate ();
 				try
