@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
 using DRADEREX.Model3500;
 using DRADEREX.Model3500.UI;
@@ -129,7 +130,7 @@ namespace DRADEREX.Model3500.Tests
 		}
 
 		[Fact]
-		public void FrontPanelTakingControlDeselectsAndOffersToSaveWithoutCancel()
+		public void FrontPanelTakingControlDeselectsAndSavesTheChangesToOneFileOnYes()
 		{
 			// As at the program's start: the presenter is there before the instrument is found.
 			presenter = new MainFormPresenter(dp, null);
@@ -139,7 +140,10 @@ namespace DRADEREX.Model3500.Tests
 			Instrument a = Rig.Find(Rig.Model3500Serial);
 			presenter.SelectInstrument(a, true);
 			presenter.SelectProgram(a.Programs[1], true);
-			a.Programs[1].NotchOn[0] = !a.Programs[1].NotchOn[0];
+			bool notch = !a.Programs[1].NotchOn[0];
+			a.Programs[1].NotchOn[0] = notch;
+			dp.Answers.Enqueue(DialogResult.Yes);
+			dp.Filename = Path.GetTempFileName();
 
 			Rig.Happen(Rig.Model3500Serial, "panel");
 			Data.Instruments.Refresh();
@@ -147,6 +151,10 @@ namespace DRADEREX.Model3500.Tests
 			Assert.Null(presenter.SelectedInstrument);
 			Assert.Equal(1, dp.Asked.Count);
 			Assert.Equal(new object[] { true, a.Programs[1].FullName, false }, (object[])dp.Asked[0]);
+			Assert.Equal(1, App.Files.Count);
+			presenter.OpenFile();
+			File.Delete(dp.Filename);
+			Assert.Equal(notch, App.Files[1].Program.NotchOn[0]);
 		}
 
 		[Fact]

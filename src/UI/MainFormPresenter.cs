@@ -225,6 +225,8 @@ namespace DRADEREX.Model3500.UI
             SaveFile(file, true, allowCancel, out cancel);
             if (!allowCancel || !cancel) {
                 App.Files.Add(file);
+                // The front panel has the instrument: the changes now stand in the file alone.
+                if (!program.Instrument.IsRemoteControl) program.RevertChanges();
                 SelectProgram(file.Program, true);
             }
             cancel = allowCancel ? cancel : false;
