@@ -115,6 +115,26 @@ namespace DRADEREX.Model3500.Tests
 		}
 
 		[Fact]
+		public void TtlChangeIsShownAtOnceInTheChannelRowsAndTheList()
+		{
+			Program program = SelectRunningProgram(Rig.Model3500Serial);
+			ListBox list = Rig.Get<ListBox>(Rig.Get<InstrumentList>(form, "instrList"), "listBox1");
+			bool redrawn = false;
+			list.Invalidated += delegate { redrawn = true; };
+
+			Rig.Happen(Rig.Model3500Serial, "ttl on");
+			Data.Instruments.Refresh();
+			Assert.True(Rig.Get<ComboBox>(channels[0], "modeTTL").Visible);
+			Assert.False(Rig.Get<ComboBox>(channels[0], "mode").Visible);
+			Assert.True(redrawn);
+			Assert.Same(program, presenter.SelectedProgram);
+
+			Rig.Happen(Rig.Model3500Serial, "ttl off");
+			Data.Instruments.Refresh();
+			Assert.True(Rig.Get<ComboBox>(channels[0], "mode").Visible);
+		}
+
+		[Fact]
 		public void GlobalSettingsAreEditedInTheModelPanel()
 		{
 			Rig.Click(form, "Menu_File_New_Model3500_Click");

@@ -65,6 +65,7 @@ namespace DRADEREX.Model3500.UI
 					{
 						_program.DataChanged -= new EventHandler(program_DataChanged);
 						_program.Instrument.ConfigurationChanged -= new EventHandler (instrument_ConfigurationChanged);
+						_program.Instrument.StatusChanged -= new EventHandler (instrument_StatusChanged);
 					}
 
 					_program = value;
@@ -73,6 +74,7 @@ namespace DRADEREX.Model3500.UI
 					{
 						_program.DataChanged += new EventHandler(program_DataChanged);
 						_program.Instrument.ConfigurationChanged += new EventHandler (instrument_ConfigurationChanged);
+						_program.Instrument.StatusChanged += new EventHandler (instrument_StatusChanged);
 						RefreshConfigSettings ();
 					}
 
@@ -482,6 +484,11 @@ namespace DRADEREX.Model3500.UI
 		private void instrument_ConfigurationChanged (object sender, EventArgs e)
 		{
 			RefreshConfigSettings ();
+			RefreshControls ();
+		}
+
+		private void instrument_StatusChanged (object sender, EventArgs e)
+		{
 			RefreshControls ();
 		}
 

@@ -195,6 +195,8 @@ namespace DRADEREX.Model3500.UI
 						foreach (Instrument instr in Data.Instruments)
 						{
 							items.Add(instr);
+							instr.StatusChanged -= new System.EventHandler(this.Instrument_StatusChanged);
+							instr.StatusChanged += new System.EventHandler(this.Instrument_StatusChanged);
 						}
 						if (!this.hardwareOnly)
 						{
@@ -236,6 +238,17 @@ namespace DRADEREX.Model3500.UI
 			{
 				this.Invoke(new EventHandler(Data_Instrument_ListChanged), new object[]{sender, e});
 				return;				
+			}
+			this.BuildInstrumentList();
+		}
+
+		// The list shows "[TTL]" after an instrument's name while its TTL input is on.
+		private void Instrument_StatusChanged(object sender, EventArgs e)
+		{
+			if (this.InvokeRequired)
+			{
+				this.Invoke(new EventHandler(this.Instrument_StatusChanged), new object[]{sender, e});
+				return;
 			}
 			this.BuildInstrumentList();
 		}
