@@ -7,7 +7,7 @@ using Xunit;
 
 namespace DRADEREX.Model3500.Tests
 {
-	/// <summary>J2, J3, J7-J9 and J13 on the two instruments the device stand-in plays.</summary>
+	/// <summary>J2, J3, J7-J9 and J13 (front panel) on the two instruments the device stand-in plays.</summary>
 	public class InstrumentTests : IDisposable
 	{
 		private readonly TestDialogProvider dp = new TestDialogProvider();
@@ -155,21 +155,6 @@ namespace DRADEREX.Model3500.Tests
 			presenter.OpenFile();
 			File.Delete(dp.Filename);
 			Assert.Equal(notch, App.Files[1].Program.NotchOn[0]);
-		}
-
-		[Fact]
-		public void TtlInputShowsOnTheInstrumentUnderRemoteControl()
-		{
-			Instrument a = Rig.Find(Rig.Model3500Serial);
-			a.EnsureControl();
-			Rig.Happen(Rig.Model3500Serial, "ttl on");
-			Data.Instruments.Refresh();
-			Assert.True(a.IsTTLOn);
-			Assert.EndsWith(" [TTL]", a.ToString());
-
-			Rig.Happen(Rig.Model3500Serial, "ttl off");
-			Data.Instruments.Refresh();
-			Assert.False(a.IsTTLOn);
 		}
 	}
 }

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace DRADEREX.Model3500.Tests
 {
-	/// <summary>J1, J4-J6, J11, J14 and J15 in the main window, as a user works it.</summary>
+	/// <summary>J1, J4-J6, J11, J13 (TTL), J14 and J15 in the main window, as a user works it.</summary>
 	public class WindowTests : IDisposable
 	{
 		private readonly MainForm form = Rig.Form;
@@ -127,6 +127,7 @@ namespace DRADEREX.Model3500.Tests
 			Assert.True(Rig.Get<ComboBox>(channels[0], "modeTTL").Visible);
 			Assert.False(Rig.Get<ComboBox>(channels[0], "mode").Visible);
 			Assert.True(redrawn);
+			Assert.EndsWith(" [TTL]", program.Instrument.ToString());
 			Assert.Same(program, presenter.SelectedProgram);
 
 			Rig.Happen(Rig.Model3500Serial, "ttl off");
