@@ -119,6 +119,7 @@ namespace DRADEREX.Model3500.Tests
 		{
 			Program program = SelectRunningProgram(Rig.Model3500Serial);
 			ListBox list = Rig.Get<ListBox>(Rig.Get<InstrumentList>(form, "instrList"), "listBox1");
+			ComboBox stimJoin = Rig.Get<ComboBox>(Rig.Get<GlobalControls3500>(form, "gc35"), "stimJoin");
 			bool redrawn = false;
 			list.Invalidated += delegate { redrawn = true; };
 
@@ -129,10 +130,12 @@ namespace DRADEREX.Model3500.Tests
 			Assert.True(redrawn);
 			Assert.EndsWith(" [TTL]", program.Instrument.ToString());
 			Assert.Same(program, presenter.SelectedProgram);
+			Assert.Equal(System.Drawing.SystemColors.Control, stimJoin.BackColor);
 
 			Rig.Happen(Rig.Model3500Serial, "ttl off");
 			Data.Instruments.Refresh();
 			Assert.True(Rig.Get<ComboBox>(channels[0], "mode").Visible);
+			Assert.NotEqual(System.Drawing.SystemColors.Control, stimJoin.BackColor);
 		}
 
 		[Fact]

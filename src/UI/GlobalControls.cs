@@ -26,12 +26,18 @@ namespace DRADEREX.Model3500.UI
 				{
 					// Return off the event monitor we've set up;
 					if (_program != null)
+					{
 						_program.DataChanged -= new EventHandler(program_DataChanged);
+						_program.Instrument.StatusChanged -= new EventHandler(instrument_StatusChanged);
+					}
 					// Switch the program.
 					_program = value;
 					// Set up interest in the new program.
 					if (_program != null)
+					{
 						_program.DataChanged += new EventHandler(program_DataChanged);
+						_program.Instrument.StatusChanged += new EventHandler(instrument_StatusChanged);
+					}
 
 					RefreshControls();
 				}
@@ -55,6 +61,11 @@ namespace DRADEREX.Model3500.UI
 		}
 
 		protected virtual void program_DataChanged(object sender, EventArgs e)
+		{
+			RefreshControls();
+		}
+
+		protected virtual void instrument_StatusChanged(object sender, EventArgs e)
 		{
 			RefreshControls();
 		}
