@@ -227,14 +227,15 @@ namespace DRADEREX.Model3500 {
 			if(_programs == null) {			
 				lock(this) {
 					if(_programs == null) {
-						this._programs = new Program[6];
+						Program[] programs = new Program[6];
 						changed = true;
 
 						for(int i=0;i<6;i++) {
 							Program p = CreateProgram(i);
 							p.DirtyStateChanged += new EventHandler(program_DirtyStateChanged);
-							this._programs[i] = p;
+							programs[i] = p;
 						}
+						this._programs = programs;
 					}
 				}
 			}

@@ -406,6 +406,9 @@ namespace DRADEREX.Model3500
 			str = str.Trim().ToLower();
 			if(str.Length > 0)
 			{
+				if(monitors.Contains(str))
+					return (int)monitors[str];
+
 				int setting = 0;
 				try
 				{

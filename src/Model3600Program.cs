@@ -45,10 +45,10 @@ namespace DRADEREX.Model3500
             }
             set
             {
-                SuspendEvents();
-                EnsureData();
                 if (value < MinRefChannelSetting || value > MaxRefChannelSetting)
                     throw new ArgumentOutOfRangeException();
+                SuspendEvents();
+                EnsureData();
                 if (value != _data[DataOffset_GlobalReference])
                 {
                     _data[DataOffset_GlobalReference] = (byte)value;

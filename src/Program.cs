@@ -307,11 +307,12 @@ namespace DRADEREX.Model3500
 			
 			set
 			{
+				if(value < (int)Model3500MonitorRoutingSetting.Channel1 || value > (int)Model3500MonitorRoutingSetting.Channel16)
+					throw new ArgumentOutOfRangeException();
+
 				SuspendEvents();
 				
 				EnsureData();
-				if(value < (int)Model3500MonitorRoutingSetting.Channel1 || value > (int)Model3500MonitorRoutingSetting.Channel16)
-					throw new ArgumentOutOfRangeException();
 
 				if(value != _data[DataOffset_MonitorA])
 				{
@@ -337,11 +338,12 @@ namespace DRADEREX.Model3500
 			
 			set
 			{
+				if(value < (int)Model3500MonitorRoutingSetting.Channel1 || value > (int)Model3500MonitorRoutingSetting.Channel16)
+					throw new ArgumentOutOfRangeException();
+
 				SuspendEvents();
 				
 				EnsureData();
-				if(value < (int)Model3500MonitorRoutingSetting.Channel1 || value > (int)Model3500MonitorRoutingSetting.Channel16)
-					throw new ArgumentOutOfRangeException();
 
 				if(value != _data[DataOffset_MonitorB])
 				{
@@ -369,11 +371,12 @@ namespace DRADEREX.Model3500
 			
 			set
 			{
+				if(value < MinCalGainSetting || value > MaxCalGainSetting)
+					throw new ArgumentOutOfRangeException();
+
 				SuspendEvents();
 				
 				EnsureData();
-				if(value < MinCalGainSetting || value > MaxCalGainSetting)
-					throw new ArgumentOutOfRangeException();
 
 				if(value != this.CalibrationGain)
 				{
@@ -1108,6 +1111,8 @@ namespace DRADEREX.Model3500
 		{
 			private GetInt32Handler _get;
 			private SetInt32Handler _set;
+			private int _min;
+			private int _max;
 
 			public int this[int channel]
 			{
@@ -1123,6 +1128,8 @@ namespace DRADEREX.Model3500
 				{
 					if(channel < (int)Model3500Channel.Channel1 || channel > (int)Model3500Channel.Channel16)
 						throw new ArgumentOutOfRangeException();
+					if(value < _min || value > _max)
+						throw new ArgumentOutOfRangeException();
 					
 					_set(channel, value);
 				}
@@ -1130,6 +1137,8 @@ namespace DRADEREX.Model3500
 
 			public Int32Field(int minValue, int maxValue, GetInt32Handler getHandler, SetInt32Handler setHandler)
 			{
+				_min = minValue;
+				_max = maxValue;
 				_get = getHandler;
 				_set = setHandler;
 			}

@@ -107,15 +107,40 @@ namespace DRADEREX.Model3500.Tests
 		{
 			File.WriteAllText(path, "<settings instrument=\"Model3500\" monitora=\"3\" monitorb=\"x\" calgain=\"0\""
 				+ " calstatus=\"On\" refbus=\"bnc\" stimjoin=\"Stim 1\"><channel number=\"1\" mode=\"1\""
-				+ " highpass=\"a\" lowpass=\"1\" gain=\"1\" notch=\"maybe\" reference=\"Bus\" /></settings>");
+				+ " highpass=\"a\" lowpass=\"1\" gain=\"1\" notch=\"maybe\" reference=\"Bus\" />"
+				+ "<channel number=\"2\" mode=\"1\" highpass=\"9\" lowpass=\"1\" gain=\"1\" notch=\"Off\" reference=\"Bus\" /></settings>");
 			dp.Filename = path;
 
 			FileParsingException ex = Assert.Throws<FileParsingException>(() => presenter.OpenFile());
-			Assert.Equal(3, ex.Errors.Count);
+			Assert.Equal(4, ex.Errors.Count);
 			Assert.Equal(0, App.Files.Count);
 
 			File.WriteAllText(path, "<settings instrument=\"Model9999\" />");
 			Assert.Throws<ApplicationException>(() => presenter.OpenFile());
+
+			// A monitor may be given by its option name as well as by its number.
+			File.WriteAllText(path, "<settings instrument=\"Model3500\" monitora=\"Channel 3\" monitorb=\"channel 16\" calgain=\"0\""
+				+ " calstatus=\"On\" refbus=\"bnc\" stimjoin=\"Stim 1\" />");
+			presenter.OpenFile();
+			Assert.Equal(new int[] { 2, 15 }, new int[] { App.Files[0].Program.MonitorA, App.Files[0].Program.MonitorB });
+		}
+
+		[Fact]
+		public void ASettingOutOfRangeIsRefusedAndLaterChangesAreStillReported()
+		{
+			Model3600Program program = (Model3600Program)New(new Model3600FileInstrument());
+			int changes = 0;
+			program.DataChanged += delegate { changes++; };
+			Assert.Throws<ArgumentOutOfRangeException>(() => program.MonitorA = 16);
+			Assert.Throws<ArgumentOutOfRangeException>(() => program.MonitorB = -1);
+			Assert.Throws<ArgumentOutOfRangeException>(() => program.CalibrationGain = 4);
+			Assert.Throws<ArgumentOutOfRangeException>(() => program.ReferenceChannel = 17);
+			Assert.Throws<ArgumentOutOfRangeException>(() => program.Gain[0] = 11);
+			Assert.Equal(0, changes);
+			Assert.False(program.IsDirty);
+
+			program.MonitorA = 3;
+			Assert.Equal(1, changes);
 		}
 
 		[Fact]
