@@ -88,6 +88,41 @@ namespace DRADEREX.Model3500.Tests
 			Assert.Equal((gain + 1) % 11, program.Gain[0]);
 		}
 
+		[Fact]
+		public void ExitAsksToSaveTheInstrumentsChangedProgramsAndCancelStopsIt()
+		{
+			presenter = new MainFormPresenter(dp, null);
+			Instrument a = Rig.Find(Rig.Model3500Serial);
+			Instrument b = Rig.Find(Rig.Model3600Serial);
+			presenter.SelectInstrument(a, true);
+			a.Programs[3].NotchOn[2] = !a.Programs[3].NotchOn[2];
+			presenter.SelectInstrument(b, true);
+			b.Programs[3].NotchOn[2] = !b.Programs[3].NotchOn[2];
+			bool cancel;
+
+			dp.Answers.Enqueue(DialogResult.Cancel);
+			presenter.PrepareToClose(out cancel);
+			Assert.True(cancel);
+			Assert.Equal(1, dp.Asked.Count);
+
+			presenter.PrepareToClose(out cancel);
+			Assert.False(cancel);
+			Assert.Equal(3, dp.Asked.Count);
+			Assert.False(a.Programs[3].IsDirty || b.Programs[3].IsDirty);
+		}
+
+		[Fact]
+		public void SaveOnInstrumentDialogShowsTheInstrumentAndProgramItIsGiven()
+		{
+			Instrument b = Rig.Find(Rig.Model3600Serial);
+			using (SelectProgramDialog dialog = new SelectProgramDialog(b, b.Programs[2], false))
+			{
+				Assert.Same(b, Rig.Get<ListBox>(Rig.Get<InstrumentList>(dialog, "instrList"), "listBox1").SelectedItem);
+				Assert.Same(b.Programs[2], Rig.Get<ListBox>(Rig.Get<ProgramList>(dialog, "programList"), "listBox1").SelectedItem);
+				Assert.Equal(b.Programs[2].Name, dialog.SelectedName);
+			}
+		}
+
 		private Program NewFileProgram(IFile file)
 		{
 			presenter = new MainFormPresenter(dp, null);

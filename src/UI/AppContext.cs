@@ -81,9 +81,10 @@ namespace DRADEREX.Model3500.UI
 					if (sleepFor > 0)
 						Thread.Sleep(sleepFor);
 				}
-				catch (Exception ex)
+				catch
 				{
-					ShowError (ex);
+					// There is no main form to go on with: the outer catch reports it and ends the start.
+					throw;
 				}
 
 				try

@@ -397,7 +397,7 @@ namespace DRADEREX.Model3500.UI
 			modeTTL.Visible = ttlOn && programLoaded;
 
 			Color c = SystemColors.Control;
-			c = Color.FromArgb (Math.Min (0xFF, (int)c.R - (0xFF - (int)c.R) / 2), Math.Min (0xFF, (int)c.G - (0xFF - (int)c.G) / 2), Math.Min (0xFF, (int)c.B - (0xFF - (int)c.B) / 2));
+			c = Color.FromArgb (Math.Max (0, (int)c.R - (0xFF - (int)c.R) / 2), Math.Max (0, (int)c.G - (0xFF - (int)c.G) / 2), Math.Max (0, (int)c.B - (0xFF - (int)c.B) / 2));
 
 			notch.Enabled = programLoaded;
 			if (notch.Checked)

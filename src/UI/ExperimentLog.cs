@@ -131,11 +131,11 @@ namespace DRADEREX.Model3500.UI {
 			LogAllInstruments();
 		}
 		private void ResumeInternal(DateTime ts) {
-			// For a log that was never started, Start turns on this log and the rest of the chain
-			// and logs all instruments. IsRunning is then true, so no "Logging resumed." message
-			// is written.
+			// For a log that was never started, StartInternal turns on this log and the rest of the
+			// chain; Resume then logs all instruments once. IsRunning is then true, so no
+			// "Logging resumed." message is written.
 			if (!IsStarted) {
-				Start(ts);
+				StartInternal(ts);
 			}
 			if (!IsRunning) {
 				_paused = false;

@@ -132,7 +132,7 @@ namespace DRADEREX.Model3500.UI {
         {
             _xtw.WriteStartElement("entry");
 
-            _xtw.WriteElementString("timestamp", ts.ToShortDateString() + "T" + ts.ToLongTimeString());
+            _xtw.WriteElementString("timestamp", ts.ToString("s"));
             _xtw.WriteElementString("message", msg);
             _xtw.WriteEndElement();
 
@@ -163,7 +163,7 @@ namespace DRADEREX.Model3500.UI {
         {
             _xtw.WriteStartElement("entry");
 
-            _xtw.WriteElementString("timestamp", ts.ToShortDateString() + "T" + ts.ToLongTimeString());
+            _xtw.WriteElementString("timestamp", ts.ToString("s"));
             _xtw.WriteElementString("message", msg);
             if (ex != null) {
                 _xtw.WriteElementString("error", ex.Message);
@@ -180,7 +180,7 @@ namespace DRADEREX.Model3500.UI {
         {
             _xtw.WriteStartElement("entry");
 
-            _xtw.WriteElementString("timestamp", ts.ToShortDateString() + "T" + ts.ToLongTimeString());
+            _xtw.WriteElementString("timestamp", ts.ToString("s"));
             _xtw.WriteRaw(settings.OuterXml);
 
             _xtw.WriteEndElement();

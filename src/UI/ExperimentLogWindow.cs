@@ -433,6 +433,7 @@ namespace DRADEREX.Model3500.UI
 		// Dispose
 		protected override void Dispose(bool disposing)
 		{
+			Data.Instruments.ListChanged -= new EventHandler(Instruments_ListChanged);
 			try
 			{
 				try

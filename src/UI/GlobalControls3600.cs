@@ -430,9 +430,9 @@ namespace DRADEREX.Model3500.UI
 			//  while no program is selected.
 			System.Drawing.Color	col = SystemColors.Control;
 			col = Color.FromArgb(
-				Math.Min(Byte.MaxValue, col.R - (Byte.MaxValue - col.R)/2),
-				Math.Min(Byte.MaxValue, col.G - (Byte.MaxValue - col.G)/2),
-				Math.Min(Byte.MaxValue, col.B - (Byte.MaxValue - col.B)/2)
+				Math.Max(0, col.R - (Byte.MaxValue - col.R)/2),
+				Math.Max(0, col.G - (Byte.MaxValue - col.G)/2),
+				Math.Max(0, col.B - (Byte.MaxValue - col.B)/2)
 				);
 
 			if (calOff.Checked)
@@ -533,7 +533,7 @@ namespace DRADEREX.Model3500.UI
 			}
 			catch
 			{
-				headStageGain.SelectedItem = ((Model3600InstrumentConfig)(_program.Instrument.Configuration)).HeadstageGain;
+				headStageGain.SelectedItem = ((Model3600InstrumentConfig)(_program.Instrument.Configuration)).HeadstageGain.ToString();
 			}
 		}
 	}

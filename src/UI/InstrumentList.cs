@@ -18,6 +18,18 @@ namespace DRADEREX.Model3500.UI
 			BuildInstrumentList();
 		}
 
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				Data.Instruments.ListChanged -= new System.EventHandler(this.Data_Instrument_ListChanged);
+				App.Files.ListChanged -= new System.EventHandler(this.App_Files_ListChanged);
+				foreach (Instrument instr in Data.Instruments)
+					instr.StatusChanged -= new System.EventHandler(this.Instrument_StatusChanged);
+			}
+			base.Dispose(disposing);
+		}
+
 		#region Events
 		#region SelectedInstrumentChanged
 		private event System.EventHandler _selectedInstrumentChanged;

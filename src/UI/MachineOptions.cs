@@ -1,8 +1,8 @@
 /*
  * Loads a per-machine options XML document once, when the shared instance is first used, and keeps
  * it in memory. The timeout property reads and edits a child element of that document's root, and
- * nothing reaches disk until SaveData is called. A missing or unparsable file gives an empty root
- * in memory, so the getter returns its default until a value is set and saved.
+ * nothing reaches disk until SaveData is called. A missing or unparsable file, or one with another
+ * root, gives an empty root in memory, so the getter returns its default until a value is set and saved.
  */
 using System;
 using System.Xml;
@@ -105,8 +105,9 @@ namespace DRADEREX.Model3500.UI
             {
                 xml.Load(file);
                 // The path is evaluated from the document node, so it matches the root only when
-                // the root is named Options.
+                // the root is named Options; another root is taken as an unparsable file.
                 doc = (XmlElement)xml.SelectSingleNode(machineOptions_EltName);
+                if (doc == null) throw new XmlException("No Options root element.");
             }
             catch
             {

@@ -54,8 +54,11 @@ namespace DRADEREX.Model3500.UI
 		private void Data_Instruments_ListChanged(object sender, System.EventArgs e)
 		{
 			foreach (Instrument instr in Data.Instruments)
+			{
+				instr.StatusChanged -= new EventHandler(instrument_StatusChanged);
 				instr.StatusChanged +=
 					new EventHandler(instrument_StatusChanged);
+			}
 		}
 		private void instrument_StatusChanged(object sender, System.EventArgs e)
 		{
@@ -121,6 +124,7 @@ namespace DRADEREX.Model3500.UI
 			{
 				foreach (Instrument instr in Data.Instruments)
 				{
+					if (allowCancel && cancel) break;
 					if (instr.IsRemoteControl)
 					{
 						Program[] programs = instr.Programs;

@@ -89,6 +89,13 @@ namespace DRADEREX.Model3500.UI
 			RefreshControls();
 		}
 
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && null != _instr)
+				_instr.ProgramListChanged -= new EventHandler(Instrument_ProgramListChanged);
+			base.Dispose(disposing);
+		}
+
 		#region Component Designer generated code
 		/// <summary> 
 		/// Required method for Designer support - do not modify 

@@ -167,11 +167,13 @@ namespace DRADEREX.Model3500.UI
 
         private void presenter_SelectedInstrumentChanged(object sender, EventArgs e)
         {
+            instrList.SelectedInstrument = presenter.SelectedInstrument;
             programList.Instrument = presenter.SelectedInstrument;
 			RefreshControls();
         }
         private void presenter_SelectedProgramChanged(object sender, EventArgs e)
         {
+            programList.SelectedProgram = presenter.SelectedProgram;
             RefreshControls();
         }
         void presenter_SelectedNameChanged(object sender, EventArgs e)
