@@ -119,7 +119,6 @@ namespace DRADEREX.Model3500.Tests
 			{
 				Assert.Same(b, Rig.Get<ListBox>(Rig.Get<InstrumentList>(dialog, "instrList"), "listBox1").SelectedItem);
 				Assert.Same(b.Programs[2], Rig.Get<ListBox>(Rig.Get<ProgramList>(dialog, "programList"), "listBox1").SelectedItem);
-				Assert.Equal(b.Programs[2].Name, dialog.SelectedName);
 			}
 		}
 

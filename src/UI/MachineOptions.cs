@@ -107,7 +107,10 @@ namespace DRADEREX.Model3500.UI
                 // The path is evaluated from the document node, so it matches the root only when
                 // the root is named Options; another root is taken as an unparsable file.
                 doc = (XmlElement)xml.SelectSingleNode(machineOptions_EltName);
-                if (doc == null) throw new XmlException("No Options root element.");
+                if (doc == null)
+                {
+                    throw new XmlException("No Options root element.");
+                }
             }
             catch
             {

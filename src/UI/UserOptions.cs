@@ -66,7 +66,10 @@ namespace DRADEREX.Model3500.UI
             {
                 xml.Load(file);
                 doc = (XmlElement)xml.SelectSingleNode(userOptions_EltName);
-                if (doc == null) throw new XmlException("No Options root element.");
+                if (doc == null)
+                {
+                    throw new XmlException("No Options root element.");
+                }
             }
             catch
             {
