@@ -3,7 +3,7 @@ namespace DRADEREX.Model3500 {
 	using System.Collections;
 
 	public class InstrumentCollection : EventCollectionBase {
-		protected Hashtable _ht = new Hashtable();
+		protected Hashtable _instrumentsByHandle = new Hashtable();
 
 		public Instrument this[int index] {
 			get {return (Instrument)_list[index];}
@@ -21,23 +21,23 @@ namespace DRADEREX.Model3500 {
 			lock(SyncRoot) {
 				ArrayList removed = new ArrayList();
 
-				foreach(uint key in _ht.Keys) {
-					bool found2 = false;
+				foreach(uint key in _instrumentsByHandle.Keys) {
+					bool listed = false;
 					for(int i=0;i<handles.Length;i++) {
 						if(key == handles[i]) {
-							found2 = true;
+							listed = true;
 							break;
 						}
 					}
 
-					if(!found2) {
-						Instrument i = _ht[key] as Instrument;
+					if(!listed) {
+						Instrument i = _instrumentsByHandle[key] as Instrument;
 						removed.Add(i);
 					}
 				}
 
 				foreach(Instrument i in removed) {
-					_ht.Remove(i.Handle);
+					_instrumentsByHandle.Remove(i.Handle);
 					_list.Remove(i);
 					changed = true;
 				}
@@ -48,7 +48,7 @@ namespace DRADEREX.Model3500 {
 				string sn = sns[i];
 				string desc = descs[i];
 
-				if(!_ht.ContainsKey(handle)) {
+				if(!_instrumentsByHandle.ContainsKey(handle)) {
 					//this call must be outside of the syncroot block in this method,
 					//since it might take a really long time.
 					Instrument ins = Instrument.CreateNew(handle,protocols[i],sn,desc);
@@ -57,8 +57,8 @@ namespace DRADEREX.Model3500 {
 						//check to see if the instrument is still not in the table.
 						//another thread could have pre-empted between releasing the
 						//lock and acquiring it again.
-						if(!_ht.ContainsKey(handle)) {
-							_ht[handle] = ins;
+						if(!_instrumentsByHandle.ContainsKey(handle)) {
+							_instrumentsByHandle[handle] = ins;
 							_list.Add(ins);
 							changed = true;
 						}

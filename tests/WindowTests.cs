@@ -82,8 +82,8 @@ namespace DRADEREX.Model3500.Tests
 			Program program = SelectRunningProgram(Rig.Model3500Serial);
 			int before = program.Gain[0];
 			int gain = (before + 1) % 13;
-			Rig.Click(channels[2], "label1_Click");
-			Rig.Click(channels[9], "label1_Click");
+			Rig.Click(channels[2], "channelLabel_Click");
+			Rig.Click(channels[9], "channelLabel_Click");
 
 			Rig.Get<ComboBox>(channels[2], "gain").SelectedIndex = gain;
 			Rig.Get<CheckBox>(channels[9], "refBus").Checked = true;
@@ -105,8 +105,8 @@ namespace DRADEREX.Model3500.Tests
 			ComboBox highPass = Rig.Get<ComboBox>(channels[2], "highPass");
 			int fifth = program.HighPass[4];
 			highPass.SelectedIndex = (fifth + 1) % highPass.Items.Count;
-			Rig.Click(channels[2], "label1_Click");
-			Rig.Click(channels[4], "label1_Click");
+			Rig.Click(channels[2], "channelLabel_Click");
+			Rig.Click(channels[4], "channelLabel_Click");
 
 			presenter.SelectProgram(program.Instrument.Programs[1], true);
 			presenter.SelectProgram(program, true);

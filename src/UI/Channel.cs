@@ -154,7 +154,7 @@ namespace DRADEREX.Model3500.UI
 			this.channelLabel.Size = new System.Drawing.Size(64, 23);
 			this.channelLabel.TabIndex = 0;
 			this.channelLabel.Text = "label1";
-			this.channelLabel.Click += new System.EventHandler(this.label1_Click);
+			this.channelLabel.Click += new System.EventHandler(this.channelLabel_Click);
 			// 
 			// panel
 			// 
@@ -496,7 +496,7 @@ namespace DRADEREX.Model3500.UI
 
 		#region UI Event Handlers
 
-		private void label1_Click(object sender, System.EventArgs e)
+		private void channelLabel_Click(object sender, System.EventArgs e)
 		{
 			Selected = !selected;
 		}

@@ -16,7 +16,7 @@ namespace DRADEREX.Model3500.UI {
 	/// </summary>
 	public abstract class ExperimentLog : IDisposable {
 		// Some format-neutral convenient static collections
-		private static System.Collections.Hashtable ht = new System.Collections.Hashtable();
+		private static System.Collections.Hashtable checkpoints = new System.Collections.Hashtable();
 
 		// Used to chain several logs together (or null if not chaining any)
 		private ExperimentLog _next = null;
@@ -98,7 +98,7 @@ namespace DRADEREX.Model3500.UI {
 			StopInternal(ts);
 			// After this, the first program logged for any instrument finds no earlier checkpoint
 			// and is passed null.
-			ht.Clear();
+			checkpoints.Clear();
 		}
 		private void StopInternal(DateTime ts) {
 			if (IsStarted) {
@@ -179,7 +179,7 @@ namespace DRADEREX.Model3500.UI {
 		public void LogProgram(Program program) {
 			if (!_suspendLoggingPrograms) {
 				// The Hashtable indexer gives null for a handle that has no stored checkpoint.
-				object checkpoint = ht[program.Instrument.Handle];
+				object checkpoint = checkpoints[program.Instrument.Handle];
 				LogProgram(program, checkpoint);
 			}
 		}
@@ -191,7 +191,7 @@ namespace DRADEREX.Model3500.UI {
 			LogProgram(DateTime.Now, program, checkpoint);
 			// The program's current checkpoint is stored whether or not any log wrote it, and the
 			// next LogProgram call for the same instrument receives it.
-			ht[program.Instrument.Handle] = program.GetStateCheckpoint();
+			checkpoints[program.Instrument.Handle] = program.GetStateCheckpoint();
 		}
 		protected void LogProgram(DateTime ts, Program program, object checkpoint) {
 			if (!_suspendLoggingPrograms) {
@@ -215,7 +215,7 @@ namespace DRADEREX.Model3500.UI {
 			LogInstrument(DateTime.Now, instr);
 			// Dropping the stored checkpoint means the next program logged for this instrument is
 			// passed null.
-			ht.Remove(instr.Handle);
+			checkpoints.Remove(instr.Handle);
 		}
 		protected void LogInstrument(DateTime ts, Instrument instr) {
 			if (!_suspendLoggingPrograms) {
