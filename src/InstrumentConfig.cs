@@ -90,11 +90,11 @@ namespace DRADEREX.Model3500
 		{
 			switch(protocol)
 			{
-				case 5:
-				case 6:
+				case P5Instrument.P5Protocol:
+				case P6Instrument.P6Protocol:
 					return new Model3500InstrumentConfig(protocol, data);
 
-				case 7:
+				case P7Instrument.P7Protocol:
 
 					return new Model3600InstrumentConfig(protocol, data);
 

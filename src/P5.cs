@@ -175,7 +175,7 @@ namespace DRADEREX.Model3500
                 throw new InstrumentException(DRADEREX.Model3500.ErrorCode.P5_CommandNotAcknowledged, errMsg);
 
             // Extract values from response message.
-            ttlOn = 1 == responseData[1] ? true : false;
+            ttlOn = (1 == responseData[1]);
         }
 
         public static void HW_WriteActiveProgram(uint handle, byte[] buf, string errMsg)
@@ -245,7 +245,7 @@ namespace DRADEREX.Model3500
         {
             get
             {
-                return 5;
+                return P5Protocol;
             }
         }
 
@@ -321,7 +321,7 @@ namespace DRADEREX.Model3500
         {
             get
             {
-                return 6;
+                return P6Protocol;
             }
         }
 

@@ -81,7 +81,7 @@ namespace DRADEREX.Model3500
         {
             get
             {
-                return 7;
+                return P7Protocol;
             }
         }
 

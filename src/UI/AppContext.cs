@@ -56,8 +56,7 @@ namespace DRADEREX.Model3500.UI
 
 					try
 					{
-						int initial_usb_timeout = MachineOptions.Instance.LibraryTimeoutMilliseconds;
-						HardwareProviderFactory.Provider.Configure(initial_usb_timeout);
+						HardwareProviderFactory.Provider.Configure(MachineOptions.Instance.LibraryTimeoutMilliseconds);
 						uint count = HardwareProviderFactory.Provider.GetDeviceCount();
 
 						Thread.Sleep (750);
@@ -67,10 +66,9 @@ namespace DRADEREX.Model3500.UI
 							splash.SetMessage ("Requesting configuration for " + count.ToString () + (count > 1 ? " instruments..." : " instrument..."));
 						}
 					}
-					catch (Exception ex)
+					catch
 					{
 						// If this bombs, just go on
-						string error_message = ex.Message;
 					}
 
 					// Create the main form and show it
