@@ -4,7 +4,7 @@ namespace DRADEREX.Model3500
 {
 	/// <summary>
 	/// Represents the instrument's hardware-based configuration information.
-	/// CLASSIFICATION: Abstraction to be sub-classed by Model 3500 and Model 3600 config classes.
+	/// Abstraction to be sub-classed by Model 3500 and Model 3600 config classes.
 	/// </summary>
 	public abstract class InstrumentConfig
 	{

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace DRADEREX.Model3500.Tests
 {
-	/// <summary>J11: what a text and an XML experiment log file record.</summary>
+	/// <summary>What a text and an XML experiment log file record.</summary>
 	public class ExperimentLogTests
 	{
 		private static readonly DateTime ts = new DateTime(2026, 12, 18, 9, 30, 0);

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace DRADEREX.Model3500.Tests
 {
-	/// <summary>J10: File New, Save As, Open, Close and Exit through the main window's presenter.</summary>
+	/// <summary>File New, Save As, Open, Close and Exit through the main window's presenter.</summary>
 	public class FileTests : IDisposable
 	{
 		private readonly string path = Path.GetTempFileName();

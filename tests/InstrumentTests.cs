@@ -7,7 +7,7 @@ using Xunit;
 
 namespace DRADEREX.Model3500.Tests
 {
-	/// <summary>J2, J3, J7-J9 and J13 (front panel) on the two instruments the device stand-in plays.</summary>
+	/// <summary>Finding and selecting instruments, saved-program edits, Run and Save On Instrument and the front panel taking control, on the two instruments the device stand-in plays.</summary>
 	public class InstrumentTests : IDisposable
 	{
 		private readonly TestDialogProvider dp = new TestDialogProvider();

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace DRADEREX.Model3500.Tests
 {
-	/// <summary>J12 and the experiment log's option: edited in their dialogs, saved, read at the next start.</summary>
+	/// <summary>The driver library timeout and the experiment log's option: edited in their dialogs, saved, read at the next start.</summary>
 	public class OptionsTests
 	{
 		// The options files are the machine's and the user's: each test puts back what was there.

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace DRADEREX.Model3500.Tests
 {
-	/// <summary>J1, J4-J6, J11, J13 (TTL), J14 and J15 in the main window, as a user works it.</summary>
+	/// <summary>Start, viewing and editing programs, the experiment log window, TTL, the Programs menu, About and Exit in the main window, as a user works it.</summary>
 	public class WindowTests : IDisposable
 	{
 		private readonly MainForm form = Rig.Form;

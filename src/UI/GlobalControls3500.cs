@@ -326,16 +326,14 @@ namespace DRADEREX.Model3500.UI
 		}
 
 		/// <summary>
-		/// Gets or sets the <see cref="DRADEREX.Core.Program"/> associated with this control.
+		/// Gets or sets the <see cref="Program"/> associated with this control.
 		/// </summary>
 		/// <value>
 		/// <see cref="Model3500Program"/> or <see langword="null"/>.  When set your program type is checked.
 		/// </value>
 		/// <exception cref="ArgumentOutOfRangeException">Value is not of a correct type.</exception>
-		/// <seealso cref="DRADEREX.Core"/>
 		/// <seealso cref="DRADEREX.Model3500"/>
 		/// <seealso cref="Model3500Program"/>
-		/// <seealso cref="Model350XProgram"/>
 		public override Program Program
 		{
 			get { return base.Program; }
